@@ -1,0 +1,6 @@
+namespace PMod
+{
+    public class EventBus : SingletonMonoBehaviour<EventBus>
+    {
+    }
+}
