@@ -170,6 +170,8 @@ namespace PMod.Simulation
                 {KAT_VELOCITY_COLOR, new List<Vector3>(new Vector3[2]) }
             });
             glRenderer.AddSource(ComputeKatMotionVectorPoints);
+
+            textRenderer.AddSource(LabelKatamariMeshBoundaryPoints);
         }
 
         // Returns if the prop simulation has constructed positions to write

@@ -219,4 +219,18 @@ public class ViewerTests
         Assert.Equal(3, viewer.GetNumPropVaultPoints(0));
         Assert.Equal(2, viewer.GetNumPropVaultPoints(2));
     }
+
+    [Fact]
+    public void LabelsNameEachBoundaryPointByItsIndex() {
+        With(viewer.ToggleDrawKatMeshLabels, () => {
+            Frame();
+            Assert.Equal(new[] { "0", "1", "2", "3", "4", "5" }, GUI.labels.Select(label => label.text));
+            // There is no screen here: the point as it is, with GUI's y counted down from the top
+            Vector3 point = ExampleWorld.BoundaryPoint(4);
+            Assert.Equal(point.x, GUI.labels[4].position.x, 3);
+            Assert.Equal(Screen.height - point.y, GUI.labels[4].position.y, 3);
+        });
+        Frame();
+        Assert.Empty(GUI.labels);
+    }
 }
