@@ -170,6 +170,7 @@ namespace PMod.Simulation
                 {KAT_VELOCITY_COLOR, new List<Vector3>(new Vector3[2]) }
             });
             glRenderer.AddSource(ComputeKatMotionVectorPoints);
+            glRenderer.AddSource(ComputeHitsVertexMap);
 
             textRenderer.AddSource(LabelKatamariMeshBoundaryPoints);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using PMod.Debug;
 using PMod.Gameplay;
 using PMod.Simulation;
 using Xunit;
@@ -232,5 +233,20 @@ public class ViewerTests
         });
         Frame();
         Assert.Empty(GUI.labels);
+    }
+
+    [Fact]
+    public void HitEventsAreDrawnWhileTheSettingIsOn() {
+        DebugConfig.settings.drawSimulationHitEvents = true;
+        Frame();
+        DebugConfig.settings.drawSimulationHitEvents = false;
+        // The first hit includes no objects and has a contact point; the second is call type 1
+        Assert.Equal(new[] { (new Vector3(1, 0, 1), new Vector3(1, 1, 1)) }, Lines(Color.green));
+        Assert.Equal(new[] { (new Vector3(-1, 0, 1), new Vector3(-1, 1, 1)) }, Lines(Color.blue));
+        var cube = Lines(Color.cyan);
+        Assert.Equal(12, cube.Count);
+        Assert.Contains(cube, line => Near(line.from, new Vector3(0.995f, 0.495f, 0.995f)) && Near(line.to, new Vector3(1.005f, 0.495f, 0.995f)));
+        Frame();
+        Assert.Empty(GL.lines);
     }
 }
