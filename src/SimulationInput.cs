@@ -63,10 +63,10 @@ namespace PMod.Simulation
                 {
                     l1Press = inputState[20 + player * 2] > 0,
                     l1 = inputState[21 + player * 2] > 0,
-                    l2Press = inputState[24 + player * 2] > 0,
-                    l2 = inputState[25 + player * 2] > 0,
-                    r1Press = inputState[28 + player * 2] > 0,
-                    r1 = inputState[29 + player * 2] > 0,
+                    l2Press = inputState[28 + player * 2] > 0,
+                    l2 = inputState[29 + player * 2] > 0,
+                    r1Press = inputState[24 + player * 2] > 0,
+                    r1 = inputState[25 + player * 2] > 0,
                     r2Press = inputState[32 + player * 2] > 0,
                     r2 = inputState[33 + player * 2] > 0,
                     b = inputState[36 + player * 2] > 0
