@@ -168,17 +168,14 @@ namespace UnityEngine
 
     public class Shader
     {
-        public string name;
-
-        public static Shader Find(string name) => new Shader { name = name };
+        public static Shader Find(string name) => new Shader();
     }
 
     public class Material
     {
-        public Shader shader;
         public Color color = Color.white;
 
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
 
         public bool SetPass(int pass) => true;
     }
