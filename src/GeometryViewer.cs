@@ -441,10 +441,9 @@ namespace PMod.Simulation
 
             hitVertexMap.Clear();
             var cache = CollisionHelper.GetHitDataCache();
-            // Color.clear has zero alpha, so a hit is skipped until one of the branches has chosen
-            // a color.
-            Color color = Color.clear;
             foreach (var hitData in cache) {
+                // Color.clear has zero alpha, so a hit that neither branch gives a color is skipped.
+                Color color = Color.clear;
                 if (hitData.includeObjects == 0 || hitData.callType == 0)
                     color = COLLISION_MESH_COLOR;
                 else if (hitData.callType == 1)
