@@ -178,9 +178,8 @@ namespace PMod.Simulation
         // Returns if the prop simulation has constructed positions to write
         public bool IsDqableGeometryDrawn() {
             // Mesh labels are not part of this check.
-            bool demandsHandlePropSimulation = shouldDrawUnattachedBbox || shouldDrawAttachedBbox || shouldDrawCollisionMesh
+            return shouldDrawUnattachedBbox || shouldDrawAttachedBbox || shouldDrawCollisionMesh
                 || shouldDrawKatBoundary || shouldDrawPropVaultPoints || shouldDrawKatMotionVectors;
-            return demandsHandlePropSimulation;
         }
 
         public void ToggleDrawUnattachedBbox() {
@@ -261,10 +260,9 @@ namespace PMod.Simulation
         private Matrix4x4 GetPropMatrix(int monoCtrlIndex) {
             // Read prop transform data from the global work
             var prop = gWork.listProp[monoCtrlIndex];
-            var propObj = prop.gameObject;
             // This seems to be the geometry map in-game to world map matrix transform,
             // so just reuse it.
-            Matrix4x4 matrix = propObj.transform.localToWorldMatrix;
+            Matrix4x4 matrix = prop.gameObject.transform.localToWorldMatrix;
             // Multi-mesh props have an additional rotation for properly oriented bottom surfaces
             if (prop.isMultiMesh)
                 matrix *= Matrix4x4.Rotate(prop.monoRotation[0]);
@@ -299,13 +297,12 @@ namespace PMod.Simulation
         /// and katamari distance conditions are satisfied to allow per-prop geometry to be drawn.
         /// </summary>
         private bool CanDrawPropGeometry(AttachableProp prop) {
-            float distanceToKat;
             // The null and index checks come first, so the short circuit never reaches a null
             // prop's transform. The distance is scaled by 100 and compared with 25 diameters. With
             // katamariDiameter[0] at 10 the limit is 250, so a prop 2.4 units away passes and one
             // 2.5 away does not.
             return prop != null && prop.monoControlIndex >= 0
-                && (distanceToKat = Vector3.Magnitude(gWork.katamariPosition - prop.transform.position) * 100f)
+                && Vector3.Magnitude(gWork.katamariPosition - prop.transform.position) * 100f
                 < PROP_GEOMETRY_DRAW_DISTANCE * gWork.katamariDiameter[0] && prop.isDisp;
         }
 
@@ -342,8 +339,7 @@ namespace PMod.Simulation
         /// </summary>
         public int GetNumInternalKatamariBoundaryPoints() {
             // How many boundary points occur in the internal katamari call
-            int numInternalPoints = BitConverter.ToInt16(simulationMemory.Read(new SimulationValue { offset = 1511408L, bytes = 2 }), 0);
-            return numInternalPoints;
+            return BitConverter.ToInt16(simulationMemory.Read(new SimulationValue { offset = 1511408L, bytes = 2 }), 0);
         }
 
         private struct KatBdryPoint {
@@ -468,7 +464,7 @@ namespace PMod.Simulation
             foreach (Collider collider in colliders) {
                 // The collision mesh is a mesh collider
                 if (collider is MeshCollider) {
-                    MeshCollider meshCollider = (collider as MeshCollider);
+                    MeshCollider meshCollider = collider as MeshCollider;
                     if (meshCollider.sharedMesh == null)
                         continue;
                     // Exclude colliders that are in the attached to katamari hierarchy
@@ -508,8 +504,7 @@ namespace PMod.Simulation
         }
 
         private GLRenderer.VertexMap ComputeContactWallNormal() {
-            GLRenderer.VertexMap contactMap = null;
-            return contactMap;
+            return null;
         }
 
         /// <summary>
@@ -520,8 +515,7 @@ namespace PMod.Simulation
             // seek to the mono name index * 48
             SimulationValue numVaultPoints = SimulationValues.NAME_PROPS_0x30_FIELDS["numVaultPoints"]
                 .AddOffset(567432 + 48 * monoNameIndex);
-            byte numPoints = simulationMemory.Read(numVaultPoints)[0];
-            return numPoints;
+            return simulationMemory.Read(numVaultPoints)[0];
         }
 
         private GLRenderer.VertexMap ComputePropVaultPoints() {
@@ -529,7 +523,6 @@ namespace PMod.Simulation
                 return null;
 
             propVaultPointVertexMap.Clear();
-            Color color = PROP_VAULT_POINT_COLOR;
 
             // For each viable prop...
             foreach (AttachableProp prop in gWork.listProp) {

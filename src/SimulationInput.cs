@@ -45,7 +45,7 @@ namespace PMod.Simulation
             byte[] inputState = simulationMemory.Read(GetInputStateSimulationValue());
             byte[] gameTimeMs = simulationMemory.Read(SimulationValues.GAMETIME_MS);
 
-            RecordingInput writeInput = new RecordingInput
+            return new RecordingInput
             {
                 gameTime = BitConverter.ToInt32(gameTimeMs, 0),
                 analog = new AnalogInput
@@ -72,8 +72,6 @@ namespace PMod.Simulation
                     b = inputState[36 + player * 2] > 0
                 }
             };
-
-            return writeInput;
         }
 
         private SimulationValue GetInputStateSimulationValue() {
