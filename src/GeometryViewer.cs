@@ -365,20 +365,20 @@ namespace PMod.Simulation
                 // Records up to index numInternalPoints are always kept. After that, the first
                 // record whose 8 bytes at offset 80 are zero ends the list. With 10 internal
                 // points, records 0 to 10 are always returned.
-                byte[] readBeginWords = simulationMemory.Read(katBdryPoints.AddOffset(i * 96));
+                byte[] bdryPointRecord = simulationMemory.Read(katBdryPoints.AddOffset(i * 96));
                 // ifc state selector == 0 marks the end of triangles
-                if (i >= numInternalPoints + 1 && BitConverter.ToInt64(readBeginWords, 80) == 0)
+                if (i >= numInternalPoints + 1 && BitConverter.ToInt64(bdryPointRecord, 80) == 0)
                     break;
 
                 Vector3 endpoint = new Vector3(
-                    BitConverter.ToSingle(readBeginWords, 0) / 100, // x
-                    BitConverter.ToSingle(readBeginWords, 4) / 100, // y
-                    BitConverter.ToSingle(readBeginWords, 8) / 100 // z
+                    BitConverter.ToSingle(bdryPointRecord, 0) / 100, // x
+                    BitConverter.ToSingle(bdryPointRecord, 4) / 100, // y
+                    BitConverter.ToSingle(bdryPointRecord, 8) / 100 // z
                 );
 
                 // Any nonzero byte at offset 93 counts as a vault point. A vault point not in the
                 // floor lookup is reported as a wall contact.
-                bool isVaultPointContact = BitConverter.ToBoolean(readBeginWords, 93);
+                bool isVaultPointContact = BitConverter.ToBoolean(bdryPointRecord, 93);
                 bdryPoints.Add(new KatBdryPoint
                 {
                     endpoint = endpoint,
@@ -545,9 +545,9 @@ namespace PMod.Simulation
                 for (int i = 0; i < vaultPoints.Length; ++i) {
                     // Vault points are divided by 100 and then placed with the same matrix used
                     // for the prop's bounding box.
-                    Vector3 scale = matrix.MultiplyPoint(vaultPoints[i] / 100);
+                    Vector3 worldVaultPoint = matrix.MultiplyPoint(vaultPoints[i] / 100);
                     // Cube size is f32Radius / 600, for example 0.05 for a radius of 30.
-                    propVaultPointVertexMap.AddCube(PROP_VAULT_POINT_COLOR, scale, prop.f32Radius / 600);
+                    propVaultPointVertexMap.AddCube(PROP_VAULT_POINT_COLOR, worldVaultPoint, prop.f32Radius / 600);
                 }
             }
             return propVaultPointVertexMap;

@@ -77,10 +77,10 @@ namespace PMod.Simulation
         private SimulationValue GetInputStateSimulationValue() {
             // The pointer is followed on every read and write, so a block that has moved is picked
             // up. The absolute address is converted to a module offset for SimulationMemory.
-            long infoState = BitConverter.ToInt64(simulationMemory.Read(inputStatePtr), 0);
+            long inputStateAddr = BitConverter.ToInt64(simulationMemory.Read(inputStatePtr), 0);
             return new SimulationValue
             {
-                offset = simulationMemory.AbsoluteAddrToModuleOffset(infoState),
+                offset = simulationMemory.AbsoluteAddrToModuleOffset(inputStateAddr),
                 bytes = 40
             };
         }
