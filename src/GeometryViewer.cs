@@ -228,7 +228,7 @@ namespace PMod.Simulation
         // Reads the bounding box from the simulation at the given mono control index
         private Vector3[] ReadBoundingBox(int monoCtrlIndex) {
             // The bounding box is an array of floats in x,y,z 
-            long baseController = SimulationValues.CONTROL_PROPS_0XBD0.offset + 3024 * monoCtrlIndex;
+            long baseController = SimulationValues.CONTROL_PROPS_0XBD0.offset + SimulationValues.CONTROL_PROPS_0XBD0.bytes * monoCtrlIndex;
             // Control records are 3024 bytes apart, so index 2 starts 6048 bytes past
             // CONTROL_PROPS_0XBD0.
             SimulationValue boundingBox = SimulationValues.CONTROL_PROP_0xBD0_FIELDS["boundingBox"];
@@ -280,7 +280,7 @@ namespace PMod.Simulation
             var unitCornerBoxVertices = ReadBoundingBox(monoCtrlIndex);
             // Read prop transform data from the global work
             var matrix = GetPropMatrix(monoCtrlIndex);
-            // Transorm the bounding corners
+            // Transform the bounding corners
             for (int i = 0; i < unitCornerBoxVertices.Length; ++i) {
                 unitCornerBoxVertices[i] = matrix.MultiplyPoint(unitCornerBoxVertices[i]);
             }
@@ -365,7 +365,7 @@ namespace PMod.Simulation
                 // Records up to index numInternalPoints are always kept. After that, the first
                 // record whose 8 bytes at offset 80 are zero ends the list. With 10 internal
                 // points, records 0 to 10 are always returned.
-                byte[] bdryPointRecord = simulationMemory.Read(katBdryPoints.AddOffset(i * 96));
+                byte[] bdryPointRecord = simulationMemory.Read(katBdryPoints.AddOffset(i * katBdryPoints.bytes));
                 // ifc state selector == 0 marks the end of triangles
                 if (i >= numInternalPoints + 1 && BitConverter.ToInt64(bdryPointRecord, 80) == 0)
                     break;
